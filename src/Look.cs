@@ -24,8 +24,8 @@ namespace RepoPrototypeLook
         private static float satApplied, contrastApplied, tintApplied, grainApplied;
         private static Vector4 liftApplied, gainApplied;
 
-        private static float tempBase;
-        private static float bloomIntBase, vigIntBase;
+        private static float tempBase, tempApplied;
+        private static float bloomIntBase, vigIntBase, bloomIntApplied, vigIntApplied;
 
         /// <summary>
         /// Keeps the recorded native value when the same component is set up again and still holds
@@ -67,13 +67,10 @@ namespace RepoPrototypeLook
 
             liftBase = Persist(fresh, grading.lift.value, liftBase, liftApplied);
             gainBase = Persist(fresh, grading.gain.value, gainBase, gainApplied);
-            // Temperature, bloom and vignette are reread on every Setup without the applied-value
-            // check, so if Setup runs again on the same instance after Apply, these bases pick up
-            // the mod's own adjustment.
-            tempBase = grading.temperature.value;
+            tempBase = Persist(fresh, grading.temperature.value, tempBase, tempApplied);
 
-            bloomIntBase = instance.bloomIntensity;
-            vigIntBase = instance.vignetteIntensity;
+            bloomIntBase = Persist(fresh, instance.bloomIntensity, bloomIntBase, bloomIntApplied);
+            vigIntBase = Persist(fresh, instance.vignetteIntensity, vigIntBase, vigIntApplied);
             hasBase = true;
 
             // Diagnostics run once per session, after the bases are read, so they log the scene's
@@ -116,7 +113,8 @@ namespace RepoPrototypeLook
             tintApplied = tintBase + (g.Tint + Plugin.Tint.Value) * a;
             grading.tint.Override(tintApplied);
 
-            grading.temperature.Override(tempBase + (g.Temperature + Plugin.Temperature.Value) * a);
+            tempApplied = tempBase + (g.Temperature + Plugin.Temperature.Value) * a;
+            grading.temperature.Override(tempApplied);
 
             // Тени и свет смещаются от родных значений к цветам пресета.
             liftApplied = Vector4.Lerp(liftBase,
@@ -134,11 +132,13 @@ namespace RepoPrototypeLook
             // At strength 1 the multiplier is the preset's times the user's; at 0 it is 1.
             // Example: 1.5 × 2 at strength 0.5 gives 2.
             float bloomMul = Mathf.Lerp(1f, g.BloomMultiplier * Plugin.BloomMultiplier.Value, a);
-            pp.bloomIntensity = bloomIntBase * bloomMul;
-            pp.bloom.intensity.Override(bloomIntBase * bloomMul);
+            bloomIntApplied = bloomIntBase * bloomMul;
+            pp.bloomIntensity = bloomIntApplied;
+            pp.bloom.intensity.Override(bloomIntApplied);
 
             // The sum is clamped to 0..1, so a large boost saturates the vignette.
-            pp.vignetteIntensity = Mathf.Clamp01(vigIntBase + (g.VignetteBoost + Plugin.VignetteBoost.Value) * a);
+            vigIntApplied = Mathf.Clamp01(vigIntBase + (g.VignetteBoost + Plugin.VignetteBoost.Value) * a);
+            pp.vignetteIntensity = vigIntApplied;
 
             float grainMul = Mathf.Lerp(1f, g.GrainMultiplier * Plugin.GrainMultiplier.Value, a);
             grainApplied = grainBase * grainMul;
