@@ -5,13 +5,8 @@ namespace UnityEngine.Rendering.PostProcessing;
 public class ParameterOverride<T>
 {
     public T value = default!;
-    public bool overrideState;
 
-    public void Override(T x)
-    {
-        overrideState = true;
-        value = x;
-    }
+    public void Override(T x) => value = x;
 }
 
 public class PostProcessEffectSettings
