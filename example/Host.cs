@@ -83,14 +83,15 @@ public static class Host
         level.Clear();
 
         var post = Make("Post Processing");
-        var profile = post.AddComponent<PostProcessVolume>().profile;
+        var volume = post.AddComponent<PostProcessVolume>();
+        var profile = volume.profile;
         var grading = profile.AddSettings<ColorGrading>();
         grading.lift.value = grading.gain.value = new Vector4(1f, 1f, 1f, 0f);
         profile.AddSettings<Bloom>().intensity.value = 1f;
         profile.AddSettings<Vignette>().intensity.value = 0.3f;
         if (grain) profile.AddSettings<Grain>().intensity.value = 0.3f;
         Post = post.AddComponent<PostProcessing>();
-        Post.volume = post.GetComponent<PostProcessVolume>()!;
+        Post.volume = volume;
         Post.bloomIntensity = 1f;
         Post.vignetteIntensity = Post.grainIntensityDefault = 0.3f;
 
