@@ -428,7 +428,7 @@ namespace RepoPrototypeLook
                 Screen.width, Screen.height, Screen.fullScreenMode));
 
             var render = RenderTextureMain.instance;
-            if (render != null)
+            if (render != null && render.renderTexture != null)
                 log.LogInfo("[диагностика] текстура рендера: Large " +
                     render.textureWidthLarge + "x" + render.textureHeightLarge +
                     ", Medium " + render.textureWidthMedium + "x" + render.textureHeightMedium +
