@@ -96,51 +96,51 @@ namespace RepoPrototypeLook
             var g = Presets.Get(Plugin.Style.Value);
             // With the mod disabled the strength is zero, so every value below falls back to its
             // base: additive terms vanish and lerps stay at their first argument.
-            float a = Plugin.Enabled.Value ? Plugin.Strength.Value : 0f;
+            float strength = Plugin.Enabled.Value ? Plugin.Strength.Value : 0f;
             var grading = pp.colorGrading;
 
             // Стиль пресета и ручные поправки прибавляются к родным базовым значениям с силой Strength.
-            satApplied = satBase + (g.Saturation + Plugin.Saturation.Value) * a;
+            satApplied = satBase + (g.Saturation + Plugin.Saturation.Value) * strength;
             // Written both to the component's fields and as a profile override, so either path
             // yields the same value.
             pp.colorGradingSaturation = satApplied;
             grading.saturation.Override(satApplied);
 
-            contrastApplied = contrastBase + (g.Contrast + Plugin.Contrast.Value) * a;
+            contrastApplied = contrastBase + (g.Contrast + Plugin.Contrast.Value) * strength;
             pp.colorGradingContrast = contrastApplied;
             grading.contrast.Override(contrastApplied);
 
-            tintApplied = tintBase + (g.Tint + Plugin.Tint.Value) * a;
+            tintApplied = tintBase + (g.Tint + Plugin.Tint.Value) * strength;
             grading.tint.Override(tintApplied);
 
-            tempApplied = tempBase + (g.Temperature + Plugin.Temperature.Value) * a;
+            tempApplied = tempBase + (g.Temperature + Plugin.Temperature.Value) * strength;
             grading.temperature.Override(tempApplied);
 
             // Тени и свет смещаются от родных значений к цветам пресета.
             liftApplied = Vector4.Lerp(liftBase,
                 new Vector4(g.ShadowColor.x, g.ShadowColor.y, g.ShadowColor.z, liftBase.w),
-                a * g.ShadowBlend);
+                strength * g.ShadowBlend);
             grading.lift.Override(liftApplied);
 
             // Unlike lift, gain blends with the full strength and no per-preset factor. The w
             // channel keeps the base, so only the colour shifts. Example: base x 1.0, preset 0.8,
             // strength 0.5 gives 0.9.
             gainApplied = Vector4.Lerp(gainBase,
-                new Vector4(g.HighlightColor.x, g.HighlightColor.y, g.HighlightColor.z, gainBase.w), a);
+                new Vector4(g.HighlightColor.x, g.HighlightColor.y, g.HighlightColor.z, gainBase.w), strength);
             grading.gain.Override(gainApplied);
 
             // At strength 1 the multiplier is the preset's times the user's; at 0 it is 1.
             // Example: 1.5 × 2 at strength 0.5 gives 2.
-            float bloomMul = Mathf.Lerp(1f, g.BloomMultiplier * Plugin.BloomMultiplier.Value, a);
+            float bloomMul = Mathf.Lerp(1f, g.BloomMultiplier * Plugin.BloomMultiplier.Value, strength);
             bloomIntApplied = bloomIntBase * bloomMul;
             pp.bloomIntensity = bloomIntApplied;
             pp.bloom.intensity.Override(bloomIntApplied);
 
             // The sum is clamped to 0..1, so a large boost saturates the vignette.
-            vigIntApplied = Mathf.Clamp01(vigIntBase + (g.VignetteBoost + Plugin.VignetteBoost.Value) * a);
+            vigIntApplied = Mathf.Clamp01(vigIntBase + (g.VignetteBoost + Plugin.VignetteBoost.Value) * strength);
             pp.vignetteIntensity = vigIntApplied;
 
-            float grainMul = Mathf.Lerp(1f, g.GrainMultiplier * Plugin.GrainMultiplier.Value, a);
+            float grainMul = Mathf.Lerp(1f, g.GrainMultiplier * Plugin.GrainMultiplier.Value, strength);
             grainApplied = grainBase * grainMul;
             pp.grainIntensityDefault = grainApplied;
             pp.grain.intensity.Override(grainApplied);
@@ -395,7 +395,7 @@ namespace RepoPrototypeLook
             log.LogInfo(string.Format("[диагностика] холст «{0}»: {1}, размер {2}, scaleFactor {3}",
                 canvas.name, canvas.renderMode, canvasRect.rect.size, canvas.scaleFactor));
 
-            var scaler = canvas.GetComponent<UnityEngine.UI.CanvasScaler>();
+            var scaler = canvas.GetComponent<CanvasScaler>();
             if (scaler != null)
                 log.LogInfo(string.Format("[диагностика] CanvasScaler: {0}, опорное {1}, match {2}",
                     scaler.uiScaleMode, scaler.referenceResolution, scaler.matchWidthOrHeight));
