@@ -8,18 +8,18 @@ namespace RepoPrototypeLook;
 // применяет на лету. Цель пользователя — видоизменить так, чтобы нравилось.
 internal static class TunePanel
 {
+    internal static bool Open;
     /// <summary>
     /// W and H are in panel units; Draw divides the screen by the UI scale, so the window stays
     /// centred at any scale.
     /// </summary>
-    internal static bool Open;
     private const float W = 820f, H = 780f;
     private static Vector2 scroll;
 
     internal static void Toggle()
     {
         // The panel can only be opened during a run; closing is always allowed.
-        if (!Open && !RepoCommon.Modal.InRun()) return;
+        if (!Open && !Modal.InRun()) return;
         Open = !Open;
     }
 
@@ -44,11 +44,11 @@ internal static class TunePanel
         // The matrix is restored in finally so that a layout exception does not leave the scale on
         // the rest of the GUI.
         var saved = GUI.matrix;
-        var ks = Ui.Scale();
-        GUI.matrix = Matrix4x4.Scale(new Vector3(ks, ks, 1f));
+        var scale = Ui.Scale();
+        GUI.matrix = Matrix4x4.Scale(new Vector3(scale, scale, 1f));
         // Screen size in scaled units. Example: 2560x1440 at scale 2 gives 1280x720, so the
         // 820x780 window starts at x 230.
-        float sw = Screen.width / ks, sh = Screen.height / ks;
+        float sw = Screen.width / scale, sh = Screen.height / scale;
 
         var rect = new Rect((sw - W) / 2f, (sh - H) / 2f, W, H);
         GUI.Box(rect, GUIContent.none, Ui.Window);
